@@ -49,7 +49,7 @@ namespace FidelizaAjuWeb.Controllers
              }
 
             var l = new List<CupomIntegra>();
-            foreach(var item in (from it in r select it.dispId).Distinct().ToList())
+            foreach(var item in (from it in r select it.dispId).Distinct().Skip(skip).Take(take).ToList())
             {
                 var idCupom = 0;
 

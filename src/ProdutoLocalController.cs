@@ -66,6 +66,14 @@ namespace FidelizaAjuWeb.Controllers
                 return Ok(erro);
             }
 
+            if (obj == null)
+            {
+                var erro = new ErroValidacaoDado();
+                erro.titulo = "v";
+                erro.erros = "Produto não localizado.";
+                return Ok(erro);
+            }
+
             obj.codigo = entidade.codigo;
             obj.descricao = Util.ConverteStringCultural(entidade.descricao);
             obj.idGlobal = entidade.idGlobal;
@@ -109,7 +117,10 @@ namespace FidelizaAjuWeb.Controllers
          {
              var el = (from it in db.ProdutoLocal where it.id == idProd select it).FirstOrDefault();
 
-             db.ProdutoLocal.Remove(el);
+             if (el != null)
+             {
+                 db.ProdutoLocal.Remove(el);
+             }
 
              db.SaveChanges();
 

@@ -30,7 +30,7 @@ namespace FidelizaAjuWeb.Controllers
             {
                 entidade = db.RegistrosLocal.FirstOrDefault(it => it.iduVenda == iduVenda);
             }
-            else
+            else if (!String.IsNullOrEmpty(iduPreVenda))
             {
                 entidade = db.RegistrosLocal.FirstOrDefault(it => it.iduPreVenda == iduPreVenda);
             }
@@ -267,7 +267,10 @@ namespace FidelizaAjuWeb.Controllers
         public ActionResult GetDelReg(Int32 idReg)
         {
             var entidade = db.RegistrosLocal.FirstOrDefault(it => it.id == idReg);
-            db.RegistrosLocal.Remove(entidade);
+            if (entidade != null)
+            {
+                db.RegistrosLocal.Remove(entidade);
+            }
             db.SaveChanges();
             return Ok();
         }

@@ -56,6 +56,9 @@ namespace FidelizaAjuWeb.Tests
 
             await api.CreateClient().GetAsync("api/ProdutoLocal/GetDelProd?idProd=" + p.id);
             Assert.Equal(HttpStatusCode.NoContent, (await api.CreateClient().GetAsync("api/ProdutoLocal/" + p.id)).StatusCode);
+            Assert.Equal(HttpStatusCode.OK, (await api.CreateClient().GetAsync("api/ProdutoLocal/GetDelProd?idProd=" + p.id)).StatusCode);
+            var erro = await api.Post<ErroValidacaoDado>("ProdutoLocal/Alterar", new ProdutoLocal { id = p.id, codigo = "B", descricao = "Agua" });
+            Assert.Equal("Produto não localizado.", erro.erros);
         }
     }
 }

@@ -59,11 +59,13 @@ namespace FidelizaAjuWeb.Tests
         public async Task GetAtuVendaAtualizaValores()
         {
             await Cad(new RegistrosLocal { idGlobal = 10, dispositivo = "D10", iduPreVenda = "pv10", iduVenda = "v10", valor = 1 });
+            await Cad(new RegistrosLocal { idGlobal = 10, dispositivo = "E10", valor = 1 });
 
             Assert.True(await api.Get<bool>("RegistrosLocal/GetAtuVenda?iduVenda=v10&valor=50&valorAcumula=5"));
             Assert.True(await api.Get<bool>("RegistrosLocal/GetAtuVenda?iduPreVenda=pv10&valor=60&valorAcumula=6"));
             Assert.False(await api.Get<bool>("RegistrosLocal/GetAtuVenda?iduVenda=outra&valor=50&valorAcumula=5"));
             Assert.False(await api.Get<bool>("RegistrosLocal/GetAtuVenda?iduVenda=v10&valor=0&valorAcumula=5"));
+            Assert.False(await api.Get<bool>("RegistrosLocal/GetAtuVenda?valor=70&valorAcumula=7"));
 
             var reg = Assert.Single(await Lista("GetRegLocal?idGlobal=10&dispositivo=D10"));
             Assert.Equal((60m, 6m), (reg.valor, reg.valorAcumula));
@@ -120,6 +122,7 @@ namespace FidelizaAjuWeb.Tests
 
             await api.CreateClient().GetAsync("api/RegistrosLocal/GetDelReg?idReg=" + novo.id);
             Assert.Equal(velho.id, Assert.Single(await Lista("GetRegLocal?idGlobal=15&dispositivo=D15")).id);
+            Assert.Equal(System.Net.HttpStatusCode.OK, (await api.CreateClient().GetAsync("api/RegistrosLocal/GetDelReg?idReg=" + novo.id)).StatusCode);
         }
     }
 }
