@@ -228,25 +228,25 @@ namespace FidelizaAjuWeb.Controllers
 
             foreach (var item in dispositivos)
             {
-                var it = new CartoesDado
+                var cartao = new CartoesDado
                 {
                     dispositivo = item,
                     tot = posCar,
-                    quant = db.RegistrosLocal.Where(it2 => it2.dispositivo == item && it2.idGlobal == idGlobal && !it2.inativo).Count()
+                    quant = db.RegistrosLocal.Where(it => it.dispositivo == item && it.idGlobal == idGlobal && !it.inativo).Count()
                 };
 
-                var itemDispId = db.RegistrosLocal.Where(it2 => it2.dispositivo == item &&
-                        it2.dispId != "" && it2.dispId != null &&
-                        it2.idGlobal == idGlobal).FirstOrDefault();
+                var itemDispId = db.RegistrosLocal.Where(it => it.dispositivo == item &&
+                        it.dispId != "" && it.dispId != null &&
+                        it.idGlobal == idGlobal).FirstOrDefault();
                 if (itemDispId != null)
                 {
-                    it.token = itemDispId.token;
-                    it.dispId = itemDispId.dispId;
+                    cartao.token = itemDispId.token;
+                    cartao.dispId = itemDispId.dispId;
                 }
 
-                it.acumulado = db.RegistrosLocal.Where(it2 => it2.dispositivo == item && !it2.inativo && it2.idGlobal == idGlobal).Sum(it2 => it2.valorAcumula);
-                it.falta = it.tot - it.quant;
-                ret.Add(it);
+                cartao.acumulado = db.RegistrosLocal.Where(it => it.dispositivo == item && !it.inativo && it.idGlobal == idGlobal).Sum(it => it.valorAcumula);
+                cartao.falta = cartao.tot - cartao.quant;
+                ret.Add(cartao);
             }
 
             return ret;
