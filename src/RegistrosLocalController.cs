@@ -62,27 +62,23 @@ namespace FidelizaAjuWeb.Controllers
                 query = query.Where(it => it.codigo.Contains(valor) || it.descricao.Contains(valor));
             }
 
-            var list = query
+            return query
                 .OrderBy(it => it.descricao)
                 .Skip(skip)
                 .Take(take)
                 .ToList();
-
-            return list;
         }
 
         [HttpGet("GetRegistroLocal")]
         public RegistrosLocal GetRegistroLocal(Int32 idGlobal, string referencia, string dispositivo, string codigo)
         {
-            var ret = db.RegistrosLocal
+            return db.RegistrosLocal
                 .Where(it => it.idGlobal == idGlobal &&
                                         it.referencia == referencia &&
                                         it.dispositivo == dispositivo &&
                                         it.codigo == codigo &&
                                         !it.inativo)
                 .FirstOrDefault();
-
-            return ret;
         }
 
         [HttpGet("GetRegistroLocalVenda")]
@@ -167,8 +163,7 @@ namespace FidelizaAjuWeb.Controllers
         [HttpGet("GetValAcumula")]
         public ActionResult GetValAcumula(Int32 idGlobal, String dispositivo)
         {
-            var ret = Util.GetValAcumula(idGlobal, dispositivo, db);
-            return Ok(ret);
+            return Ok(Util.GetValAcumula(idGlobal, dispositivo, db));
         }
 
         [HttpGet("GetTransferir")]
@@ -255,12 +250,11 @@ namespace FidelizaAjuWeb.Controllers
         [HttpGet("GetRegLocal")]
         public List<RegistrosLocal> GetRegLocal(Int32 idGlobal, String dispositivo, int skip = 0, int take = 50)
         {
-            var query = db.RegistrosLocal.Where(it => it.idGlobal == idGlobal && it.dispositivo == dispositivo && !it.inativo)
+            return db.RegistrosLocal.Where(it => it.idGlobal == idGlobal && it.dispositivo == dispositivo && !it.inativo)
                 .OrderByDescending(it => it.dataCad)
                 .Skip(skip)
-                .Take(take);
-
-            return query.ToList();
+                .Take(take)
+                .ToList();
         }
 
         [HttpGet("GetDelReg")]
